@@ -202,6 +202,31 @@ namespace PastelEffect
                 form.ShowDialog();
             }
         }
+
+        /// <summary>
+        /// Loads string resource id from the named module; the English text is returned where the
+        /// module, its entry point or the string is not there.
+        /// </summary>
+        private static string LoadLocalizedString(string libraryName, uint ident, string defaultText)
+        {
+            try
+            {
+                IntPtr libraryHandle = GetModuleHandle(libraryName);
+                if (libraryHandle != IntPtr.Zero)
+                {
+                    StringBuilder sb = new StringBuilder(1024);
+                    if (LoadString(libraryHandle, ident, sb, sb.Capacity) > 0)
+                    {
+                        return sb.ToString();
+                    }
+                }
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+            }
+
+            return defaultText;
+        }
         #endregion
 
         protected override PropertyCollection OnCreatePropertyCollection()
