@@ -258,10 +258,8 @@ namespace PastelEffect
             configUI.SetPropertyControlValue(PropertyNames.Amount4, ControlInfoPropertyNames.DisplayName, "Roughness");
             configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.DisplayName, "Pencil Amount");
             configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.ControlColors, new ColorBgra[] { ColorBgra.White, ColorBgra.Black });
-            // Small step is larger than large step here; both steps are stated as values on the
-            // 0..1 scale.
-            configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.SliderSmallChange, 0.25);
-            configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.SliderLargeChange, 0.05);
+            configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.SliderSmallChange, 0.05);
+            configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.SliderLargeChange, 0.25);
             configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.UpDownIncrement, 0.01);
             configUI.SetPropertyControlValue(PropertyNames.Amount5, ControlInfoPropertyNames.DecimalPlaces, 3);
             configUI.SetPropertyControlValue(PropertyNames.Amount1, ControlInfoPropertyNames.DisplayName, "Pencil Tip Size");
@@ -372,14 +370,14 @@ namespace PastelEffect
             double H = 0;
             double S = 0;
             double V = 0;
-            // Ten hue steps of 36 degrees each; hue360 below works out to the same 36.
+            // Ten hue steps of 36 degrees each; hue360 below is the same 36.
             double oneseg = 36; // 360 / 10
             // At 1.0 saturation passes through unchanged.
             double vAdjust = 1.0;
             // With 30 the value becomes V/3 + 0.8 before clamping, e.g. V 0.6 gives 1.0 and V 0
             // gives 0.8, so colours stay light like pastel.
             double pencilToBw = 30;
-            double hue360 = 360.0 / oneseg;
+            double hue360 = oneseg;
             for (int y = wrk.Bounds.Top; y < wrk.Bounds.Bottom; y++)
             {
                 ColorBgra* pwrk = wrk.GetPointPointerUnchecked(wrk.Bounds.Left, y);

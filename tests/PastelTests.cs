@@ -55,6 +55,8 @@ namespace PastelEffect.Tests
             Assert.Equal("Roughness", ui.GetPropertyControlValue(Names.Amount4, ControlInfoPropertyNames.DisplayName));
             Assert.Equal("Pencil Amount", ui.GetPropertyControlValue(Names.Amount5, ControlInfoPropertyNames.DisplayName));
             Assert.Equal("Pencil Tip Size", ui.GetPropertyControlValue(Names.Amount1, ControlInfoPropertyNames.DisplayName));
+            Assert.Equal(0.05, ui.GetPropertyControlValue(Names.Amount5, ControlInfoPropertyNames.SliderSmallChange));
+            Assert.Equal(0.25, ui.GetPropertyControlValue(Names.Amount5, ControlInfoPropertyNames.SliderLargeChange));
             PropertyCollection window = plugin.CreateWindowProperties();
             Assert.Equal("ElvoZa's Pastel Effect v5.2", window[ControlInfoPropertyNames.WindowTitle].Value);
             Assert.Equal(WindowHelpContentType.CustomViaCallback, window[ControlInfoPropertyNames.WindowHelpContentType].Value);
@@ -71,6 +73,15 @@ namespace PastelEffect.Tests
                 Assert.EndsWith("}", rtf);
                 Assert.Contains("https://ElvoZa.com/pdn", rtf);
             }
+        }
+
+        [Fact]
+        public void FlatColourSnapsHueAndGetsNoInk()
+        {
+            // Hue 50 snaps to 36; value is lightened to 1.
+            Surface dst = RenderInTiles((x, y) => ColorBgra.FromBgra(0, 212, 255, 255), 1.0);
+            Assert.Equal(ColorBgra.FromBgra(0, 153, 255, 255).Bgra, Pixel(dst, 0, 0).Bgra);
+            Assert.Equal(ColorBgra.FromBgra(0, 153, 255, 255).Bgra, Pixel(dst, 23, 31).Bgra);
         }
 
         [Fact]
