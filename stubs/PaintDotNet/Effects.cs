@@ -10,7 +10,6 @@ namespace PaintDotNet.Effects
     [Flags]
     public enum EffectFlags
     {
-        None = 0,
         Configurable = 1,
     }
 
@@ -32,21 +31,21 @@ namespace PaintDotNet.Effects
     /// </summary>
     public class PropertyBasedEffectConfigToken
     {
+        private readonly PropertyCollection properties;
+
         public PropertyBasedEffectConfigToken(PropertyCollection props)
         {
-            Properties = props.Clone();
+            properties = props.Clone();
         }
-
-        public PropertyCollection Properties { get; }
 
         public void SetPropertyValue(object propertyName, object newValue)
         {
-            Properties[propertyName].Value = newValue;
+            properties[propertyName].Value = newValue;
         }
 
         public T GetProperty<T>(object propertyName) where T : Property
         {
-            return (T)Properties[propertyName];
+            return (T)properties[propertyName];
         }
     }
 
@@ -61,13 +60,11 @@ namespace PaintDotNet.Effects
             Name = name;
             Image = image;
             SubMenuName = subMenuName;
-            Options = options;
         }
 
         public string Name { get; }
         public Image? Image { get; }
         public string? SubMenuName { get; }
-        public EffectOptions Options { get; }
         public EffectEnvironmentParameters EnvironmentParameters { get; set; } = new EffectEnvironmentParameters();
         public IServiceProvider Services { get; set; } = null!;
         public bool IsCancelRequested { get; set; }

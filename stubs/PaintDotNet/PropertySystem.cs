@@ -159,7 +159,7 @@ namespace PaintDotNet.PropertySystem
         /// <summary>
         /// A copy with its own values and the same rules.
         /// </summary>
-        public PropertyCollection Clone()
+        internal PropertyCollection Clone()
         {
             return new PropertyCollection(props.Select(p => p.Clone()), rules);
         }
