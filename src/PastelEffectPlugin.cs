@@ -28,6 +28,8 @@ namespace PastelEffect
         static extern IntPtr GetModuleHandle(string lpModuleName);
         [DllImport("user32.dll", SetLastError = false, CharSet = CharSet.Unicode)]
         static extern int LoadString(IntPtr hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax);
+        [DllImport("user32.dll", SetLastError = false)]
+        static extern bool DestroyIcon(IntPtr hIcon);
         public static string StaticName
         {
             get
@@ -142,6 +144,7 @@ namespace PastelEffect
                 txt = reader.ReadToEnd();
             }
 
+            IntPtr iconHandle = IntPtr.Zero;
             using (Form form = new Form())
             {
                 form.SuspendLayout();
@@ -158,9 +161,11 @@ namespace PastelEffect
                 form.MinimizeBox = false;
                 form.StartPosition = FormStartPosition.CenterParent;
 
-                if (StaticIcon != null)
+                using Bitmap iconBitmap = (Bitmap)StaticIcon;
+                if (iconBitmap != null)
                 {
-                    form.Icon = Icon.FromHandle(((Bitmap)StaticIcon).GetHicon());
+                    iconHandle = iconBitmap.GetHicon();
+                    form.Icon = Icon.FromHandle(iconHandle);
                 }
                 else
                 {
@@ -200,6 +205,16 @@ namespace PastelEffect
 
                 form.ResumeLayout();
                 form.ShowDialog();
+            }
+
+            // Icon.FromHandle does not own the handle; where user32 or its entry point is missing
+            // (as under Mono) it stays with the runtime.
+            try
+            {
+                if (iconHandle != IntPtr.Zero) DestroyIcon(iconHandle);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
             }
         }
 
