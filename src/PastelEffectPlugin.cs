@@ -362,12 +362,12 @@ namespace PastelEffect
             // effects
             pencilsketchEffect.EnvironmentParameters = EnvironmentParameters;
             pencilsketchProps = pencilsketchEffect.CreatePropertyCollection();
-            PropertyBasedEffectConfigToken durpPET = new PropertyBasedEffectConfigToken(pencilsketchProps);
-            durpPET.SetPropertyValue(PencilSketchEffect.PropertyNames.PencilTipSize, Amount1);
+            PropertyBasedEffectConfigToken pencilsketchToken = new PropertyBasedEffectConfigToken(pencilsketchProps);
+            pencilsketchToken.SetPropertyValue(PencilSketchEffect.PropertyNames.PencilTipSize, Amount1);
             // Colour range 0 asks the sketch pass for no colour range, so the overlay below can
             // rely on the red channel alone.
-            durpPET.SetPropertyValue(PencilSketchEffect.PropertyNames.ColorRange, 0);
-            pencilsketchEffect.SetRenderInfo(durpPET, new RenderArgs(wrk), new RenderArgs(src));
+            pencilsketchToken.SetPropertyValue(PencilSketchEffect.PropertyNames.ColorRange, 0);
+            pencilsketchEffect.SetRenderInfo(pencilsketchToken, new RenderArgs(wrk), new RenderArgs(src));
             // Cancelling leaves wrk and aux partly processed; Render would then blend whatever is
             // in them.
             if (IsCancelRequested) return;
@@ -375,10 +375,10 @@ namespace PastelEffect
 
             oilpaintingEffect.EnvironmentParameters = EnvironmentParameters;
             oilpaintingProps = oilpaintingEffect.CreatePropertyCollection();
-            PropertyBasedEffectConfigToken yip = new PropertyBasedEffectConfigToken(oilpaintingProps);
-            yip.SetPropertyValue(OilPaintingEffect.PropertyNames.BrushSize, Amount3);
-            yip.SetPropertyValue(OilPaintingEffect.PropertyNames.Coarseness, Amount4);
-            oilpaintingEffect.SetRenderInfo(yip, new RenderArgs(aux), new RenderArgs(src));
+            PropertyBasedEffectConfigToken oilpaintingToken = new PropertyBasedEffectConfigToken(oilpaintingProps);
+            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.BrushSize, Amount3);
+            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.Coarseness, Amount4);
+            oilpaintingEffect.SetRenderInfo(oilpaintingToken, new RenderArgs(aux), new RenderArgs(src));
             if (IsCancelRequested) return;
             oilpaintingEffect.Render(new Rectangle[1] { aux.Bounds }, 0, 1);
             // the combo
