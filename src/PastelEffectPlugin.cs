@@ -55,10 +55,10 @@ namespace PastelEffect
         }
 
         // Declare effect user parameters
-        private int Amount3 = 3;
-        private int Amount4 = 50;
-        private double Amount5 = 0.5;
-        private int Amount1 = 2;
+        private int pastelSize = 3;
+        private int roughness = 50;
+        private double pencilAmount = 0.5;
+        private int pencilTipSize = 2;
         private OilPaintingEffect oilpaintingEffect = new OilPaintingEffect();
         private PencilSketchEffect pencilsketchEffect = new PencilSketchEffect();
         private BinaryPixelOp normalOp = LayerBlendModeUtil.CreateCompositionOp(LayerBlendMode.Normal);
@@ -294,10 +294,10 @@ namespace PastelEffect
         protected override void OnSetRenderInfo(PropertyBasedEffectConfigToken parameters, RenderArgs dstArgs, RenderArgs srcArgs)
         {
             // render params
-            Amount3 = parameters.GetProperty<Int32Property>(PropertyNames.Amount3).Value;
-            Amount4 = parameters.GetProperty<Int32Property>(PropertyNames.Amount4).Value;
-            Amount5 = parameters.GetProperty<DoubleProperty>(PropertyNames.Amount5).Value;
-            Amount1 = parameters.GetProperty<Int32Property>(PropertyNames.Amount1).Value;
+            pastelSize = parameters.GetProperty<Int32Property>(PropertyNames.Amount3).Value;
+            roughness = parameters.GetProperty<Int32Property>(PropertyNames.Amount4).Value;
+            pencilAmount = parameters.GetProperty<DoubleProperty>(PropertyNames.Amount5).Value;
+            pencilTipSize = parameters.GetProperty<Int32Property>(PropertyNames.Amount1).Value;
 
             // PreRender runs before the base call and on every settings change, redoing both
             // sub-effects over the full image.
@@ -363,7 +363,7 @@ namespace PastelEffect
             pencilsketchEffect.EnvironmentParameters = EnvironmentParameters;
             pencilsketchProps = pencilsketchEffect.CreatePropertyCollection();
             PropertyBasedEffectConfigToken pencilsketchToken = new PropertyBasedEffectConfigToken(pencilsketchProps);
-            pencilsketchToken.SetPropertyValue(PencilSketchEffect.PropertyNames.PencilTipSize, Amount1);
+            pencilsketchToken.SetPropertyValue(PencilSketchEffect.PropertyNames.PencilTipSize, pencilTipSize);
             // Colour range 0 asks the sketch pass for no colour range, so the overlay below can
             // rely on the red channel alone.
             pencilsketchToken.SetPropertyValue(PencilSketchEffect.PropertyNames.ColorRange, 0);
@@ -376,8 +376,8 @@ namespace PastelEffect
             oilpaintingEffect.EnvironmentParameters = EnvironmentParameters;
             oilpaintingProps = oilpaintingEffect.CreatePropertyCollection();
             PropertyBasedEffectConfigToken oilpaintingToken = new PropertyBasedEffectConfigToken(oilpaintingProps);
-            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.BrushSize, Amount3);
-            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.Coarseness, Amount4);
+            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.BrushSize, pastelSize);
+            oilpaintingToken.SetPropertyValue(OilPaintingEffect.PropertyNames.Coarseness, roughness);
             oilpaintingEffect.SetRenderInfo(oilpaintingToken, new RenderArgs(aux), new RenderArgs(src));
             if (IsCancelRequested) return;
             oilpaintingEffect.Render(new Rectangle[1] { aux.Bounds }, 0, 1);
@@ -403,7 +403,7 @@ namespace PastelEffect
                     ColorBgra pixel2 = *paux;
                     // Turns the sketch into black ink whose alpha grows with darkness: red 55 with
                     // Pencil Amount 0.5 gives alpha 100; amount 0 gives a fully transparent layer.
-                    pixel1.Bgra = ColorBgra.FromBgra(0, 0, 0, (byte)((255 - pixel1.R) * Amount5)).Bgra;
+                    pixel1.Bgra = ColorBgra.FromBgra(0, 0, 0, (byte)((255 - pixel1.R) * pencilAmount)).Bgra;
                     *pwrk = pixel1;
                     EvanRGBtoHSV(pixel2.R, pixel2.G, pixel2.B, ref H, ref S, ref V);
                     // Snaps hue to the nearest 36-degree step, e.g. 50 becomes 36 and 55 becomes
