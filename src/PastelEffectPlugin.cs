@@ -385,14 +385,13 @@ namespace PastelEffect
             double H = 0;
             double S = 0;
             double V = 0;
-            // Ten hue steps of 36 degrees each; hue360 below is the same 36.
+            // Ten hue steps of 36 degrees each.
             double oneseg = 36; // 360 / 10
             // At 1.0 saturation passes through unchanged.
             double vAdjust = 1.0;
             // With 30 the value becomes V/3 + 0.8 before clamping, e.g. V 0.6 gives 1.0 and V 0
             // gives 0.8, so colours stay light like pastel.
             double pencilToBw = 30;
-            double hue360 = oneseg;
             for (int y = wrk.Bounds.Top; y < wrk.Bounds.Bottom; y++)
             {
                 ColorBgra* pwrk = wrk.GetPointPointerUnchecked(wrk.Bounds.Left, y);
@@ -409,7 +408,7 @@ namespace PastelEffect
                     // Snaps hue to the nearest 36-degree step, e.g. 50 becomes 36 and 55 becomes
                     // 72. Grey pixels carry hue -999, which snaps to -1008 and is then ignored
                     // because their saturation is 0.
-                    H = hue360 * Math.Round(H / hue360);
+                    H = oneseg * Math.Round(H / oneseg);
                     // Only after -999 is replaced can HSVtoRGB be skipped for hue; achromatic
                     // pixels still reach it with saturation 0.
                     S = S / vAdjust;
