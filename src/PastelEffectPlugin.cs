@@ -388,7 +388,7 @@ namespace PastelEffect
             // Ten hue steps of 36 degrees each.
             double oneseg = 36; // 360 / 10
             // At 1.0 saturation passes through unchanged.
-            double vAdjust = 1.0;
+            double sAdjust = 1.0;
             // With 30 the value becomes V/3 + 0.8 before clamping, e.g. V 0.6 gives 1.0 and V 0
             // gives 0.8, so colours stay light like pastel.
             double pencilToBw = 30;
@@ -411,7 +411,7 @@ namespace PastelEffect
                     H = oneseg * Math.Round(H / oneseg);
                     // Only after -999 is replaced can HSVtoRGB be skipped for hue; achromatic
                     // pixels still reach it with saturation 0.
-                    S = S / vAdjust;
+                    S = S / sAdjust;
                     V = 100 * V;
                     V = V / (pencilToBw * 10);
                     V += 1 - (pencilToBw / 100) + 0.1;
