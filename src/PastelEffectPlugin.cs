@@ -135,10 +135,9 @@ namespace PastelEffect
         {
             // read file
             var assembly = Assembly.GetExecutingAssembly();
-            var resourceName = helpContent;
             string txt = "";
 
-            using (Stream? stream = assembly.GetManifestResourceStream(resourceName))
+            using (Stream? stream = assembly.GetManifestResourceStream(helpContent))
             using (StreamReader reader = new StreamReader(stream!))
             {
                 txt = reader.ReadToEnd();
